@@ -1,0 +1,27 @@
+using System.IO;
+
+namespace Downloader.StatisticsMessaging
+{
+    /// <summary>
+    /// A log file sent to the statistics server.
+    /// </summary>
+    public class FileMessage
+    {
+        public enum UploadFileType
+        {
+            DotNetLog,
+            MsiLog
+        }
+
+        public string FileName { get; }
+        public UploadFileType FileType { get; }
+        public string Content { get; }
+
+        public FileMessage(string path, UploadFileType fileType)
+        {
+            FileName = Path.GetFileName(path);
+            FileType = fileType;
+            Content = System.IO.File.ReadAllText(path);
+        }
+    }
+}
