@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using System.IO;
 
 namespace Downloader.StatisticsMessaging
@@ -14,6 +16,7 @@ namespace Downloader.StatisticsMessaging
         }
 
         public string FileName { get; }
+        [JsonConverter(typeof(StringEnumConverter))]
         public UploadFileType FileType { get; }
         public string Content { get; }
 

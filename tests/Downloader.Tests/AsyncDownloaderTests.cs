@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Downloader.Tests
+{
+    public class AsyncDownloaderTests
+    {
+        [Fact]
+        public void Resume_CompletesAPartialFileWithARangeRequest()
+        {
+            var run = new StubRun();
+            var content = new byte[300000];
+            new Random(1).NextBytes(content);
+            run.Data("msi/MobiGame.msi", content);
+            string local = run.Folder("resume");
+            Directory.CreateDirectory(local);
+            System.IO.File.WriteAllBytes(Path.Combine(local, "MobiGame.msi"), content.Take(100000).ToArray());
+            var downloader = new AsyncDownloader { LocalDirectory = local };
+            downloader.AddFile("http://127.0.0.1:8765/msi/MobiGame.msi", true);
+            var completed = new ManualResetEvent(false);
+            downloader.DownloadingFileCompleted += (sender, e) => completed.Set();
+
+            using (var server = run.StartServer())
+            {
+                downloader.StartDownload();
+                Assert.True(completed.WaitOne(30000));
+                server.Kill();
+            }
+
+            Assert.True(downloader.IsAllFilesComplete);
+            Assert.Equal(content, System.IO.File.ReadAllBytes(Path.Combine(local, "MobiGame.msi")));
+            Assert.Equal(100, downloader.ProgressPercentage);
+        }
+    }
+}
