@@ -56,6 +56,7 @@ namespace Downloader
             InstallationQueue.StartInstall += InstallationQueue_StartInstall;
             InstallationQueue.CompleteInstall += InstallationQueue_CompleteInstall;
             InstallationQueue.AllFilesInstalledEvent += InstallationQueue_AllFilesInstalledEvent;
+            FormClosing += (sender, e) => downloader.AbortDownloading();
         }
 
         public static void UIThreadException(object sender, ThreadExceptionEventArgs t)

@@ -23,14 +23,15 @@ namespace Downloader.Tests
             var completed = new ManualResetEvent(false);
             downloader.DownloadingFileCompleted += (sender, e) => completed.Set();
 
+            bool finished;
             using (var server = run.StartServer())
             {
                 downloader.StartDownload();
-                Assert.True(completed.WaitOne(30000));
+                finished = completed.WaitOne(30000);
                 server.Kill();
             }
 
-            Assert.True(downloader.IsAllFilesComplete);
+            Assert.True(finished && downloader.IsAllFilesComplete);
             Assert.Equal(content, System.IO.File.ReadAllBytes(Path.Combine(local, "MobiGame.msi")));
             Assert.Equal(100, downloader.ProgressPercentage);
         }
