@@ -122,9 +122,10 @@ namespace Downloader
 
         private void ShowProgress()
         {
-            progressBar.Value = Math.Min(downloader.ProgressPercentage, 100);
+            int percentage = downloader.ProgressPercentage;
+            progressBar.Value = Math.Min(percentage, 100);
             lblStatus.Text = string.Format("Downloading: {0}%, {1} MB, {2}. Time remaining: {3}",
-                downloader.ProgressPercentage, downloader.ProgressMBytes, downloader.AvgBandwidth, ProgressEstimationManager.Estimate);
+                percentage, downloader.ProgressMBytes, downloader.AvgBandwidth, ProgressEstimationManager.Estimate);
         }
 
         private void Downloader_DownloadingFileCompleted(object sender, EventArgs e)
