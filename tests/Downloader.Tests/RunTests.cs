@@ -118,22 +118,37 @@ namespace Downloader.Tests
         {
             var run = new StubRun { Fail = "NDP451" };
             run.Data("msi/MobiGame.msi", new byte[1200000]);
+            run.Data("thirdparty/ThirdPartySetup.exe", new byte[100]);
 
             Assert.Equal(0, run.Run(run.QuietArgs));
 
             var statuses = run.Statuses();
             IndexOf(statuses, "DownloaderDotNetInstallationFailed");
             IndexOf(statuses, "MSIInstallationError");
+            IndexOf(statuses, "ThirdPartySoftwareFailed");
             Assert.DoesNotContain("Completed", statuses);
             var file = run.Messages().Single(m => (string)m["type"] == "file");
             Assert.Equal("MsiLog", (string)file["FileType"]);
             Assert.Contains("Error 1620", (string)file["Content"]);
         }
 
+        [Fact]
+        public void SmallMsi_IsReportedAndTheOtherInstallsStillRun()
+        {
+            var run = new StubRun();
+            run.Data("msi/MobiGame.msi", new byte[1000]);
+
+            Assert.Equal(0, run.Run(run.QuietArgs));
+
+            Assert.Contains("is lower than minimal allowed", (string)run.Messages().Single(m => (string)m["type"] == "exception")["message"]);
+            Assert.Equal("ThirdPartySetup.exe /S", run.Installs().Last());
+        }
+
         [Theory]
         [InlineData("GameUrl=;PlayStoreUrl=", null, "Game's json urls are not specified, quit.")]
         [InlineData("GameUrl=http://127.0.0.1:8765/games/missing.json", null, "Failed to read application data of: 'http://127.0.0.1:8765/games/missing.json', quit.")]
         [InlineData("CommonApp=true", null, "Failed to initialize common application.")]
+        [InlineData("CommonApp=true;AppId=com.example.none;GameUrl=http://127.0.0.1:8765/games/{AppId}.json;DefaultUrl=http://127.0.0.1:8765/games/none.json", null, "Failed to read application data of: 'http://127.0.0.1:8765/games/com.example.none.json', quit.")]
         [InlineData("", "{}", "MSI url is empty.")]
         public void ErrorExits_QuitWithoutInstalling(string settings, string installerJson, string logged)
         {
